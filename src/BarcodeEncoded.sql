@@ -1,0 +1,28 @@
+-- BarcodeEncoded.mdb: the stored scans, one table a dataset table of BarcodeEncodedDataSet.
+CREATE TABLE FT_CAB_CARD (
+    CRTN_TS DATETIME NOT NULL,
+    SCAN_STTS_CD VARCHAR(1),
+    REG_TYP_CD VARCHAR(1),
+    IIN VARCHAR(6),
+    IIN_JUR VARCHAR(2),
+    VAD VARCHAR(17),
+    MAA VARCHAR(35),
+    MAN VARCHAR(8),
+    RBC VARCHAR(10),
+    RBD VARCHAR(35),
+    RBE VARCHAR(35),
+    VAK VARCHAR(4),
+    VAL VARCHAR(2)
+);
+
+CREATE TABLE FT_DL (
+    CRTN_TS DATETIME NOT NULL,
+    SCAN_STTS_CD VARCHAR(1),
+    IIN VARCHAR(6),
+    IIN_JUR VARCHAR(2),
+    DCS VARCHAR(40),
+    DCT VARCHAR(80),
+    DAG VARCHAR(35),
+    DAI VARCHAR(20),
+    DAJ VARCHAR(2)
+);
