@@ -187,7 +187,7 @@ namespace BCEngine
                     taFTDL.Connection.ConnectionString = conn1.ToString() + ";Jet OLEDB:Database Password=DB_PASSWORD";
                     taFTDL.FillByLastRecord(scannedDS.FT_DL);
                     int iRowsAffec = scannedDS.FT_DL.Rows.Count;
-                    if (iRowsAffec == 0) arrStatus.Append("Y");
+                    if (iRowsAffec == 0) arrStatus.Append("N");
                     else
                     {
                         BarcodeEncodedDataSet.FT_DLRow resultRow = (BarcodeEncodedDataSet.FT_DLRow)scannedDS.FT_DL.Rows[0];
@@ -329,7 +329,7 @@ namespace BCEngine
                                 rowRegErr["REG_TYP_CD"] = "C";
                                 break;
                             case RegTypeEnum.Reg:
-                                rowRegErr["REG_TYP_CD"] = "C";
+                                rowRegErr["REG_TYP_CD"] = "R";
                                 break;
                         }
 
@@ -958,7 +958,7 @@ namespace BCEngine
             {"636041","ME"},
             {"636048","MB"},
             {"636003","MD"},
-            {"636002","MS"},
+            {"636002","MA"},
             {"636032","MI"},
             {"636038","MN"},
             {"636051","MS"},
