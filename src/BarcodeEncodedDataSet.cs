@@ -30,58 +30,52 @@ namespace BCEngine
             get { return tableFT_DL; }
         }
 
-        private static void AddColumns(DataTable table, params object[] namesAndLengths)
+        /// <summary>
+        /// A scan table: CRTN_TS, then string columns by name and MaxLength, with typed rows.
+        /// </summary>
+        public class ScanDataTable<TRow> : DataTable where TRow : DataRow
         {
-            table.Columns.Add("CRTN_TS", typeof(DateTime));
-            for (int i = 0; i < namesAndLengths.Length; i += 2)
-                table.Columns.Add((string)namesAndLengths[i], typeof(string)).MaxLength = (int)namesAndLengths[i + 1];
+            private Func<DataRowBuilder, TRow> newRow;
+
+            protected ScanDataTable(string name, Func<DataRowBuilder, TRow> rowFromBuilder, params object[] namesAndLengths) : base(name)
+            {
+                newRow = rowFromBuilder;
+                Columns.Add("CRTN_TS", typeof(DateTime));
+                for (int i = 0; i < namesAndLengths.Length; i += 2)
+                    Columns.Add((string)namesAndLengths[i], typeof(string)).MaxLength = (int)namesAndLengths[i + 1];
+            }
+
+            protected override Type GetRowType()
+            {
+                return typeof(TRow);
+            }
+
+            protected override DataRow NewRowFromBuilder(DataRowBuilder builder)
+            {
+                return newRow(builder);
+            }
         }
 
-        public class FT_CAB_CARDDataTable : DataTable
+        public class FT_CAB_CARDDataTable : ScanDataTable<FT_CAB_CARDRow>
         {
-            public FT_CAB_CARDDataTable() : base("FT_CAB_CARD")
-            {
-                AddColumns(this, "SCAN_STTS_CD", 1, "REG_TYP_CD", 1, "IIN", 6, "IIN_JUR", 2, "VAD", 17,
-                    "MAA", 35, "MAN", 8, "RBC", 10, "RBD", 35, "RBE", 35, "VAK", 4, "VAL", 2);
-            }
+            public FT_CAB_CARDDataTable() : base("FT_CAB_CARD", builder => new FT_CAB_CARDRow(builder),
+                "SCAN_STTS_CD", 1, "REG_TYP_CD", 1, "IIN", 6, "IIN_JUR", 2, "VAD", 17,
+                "MAA", 35, "MAN", 8, "RBC", 10, "RBD", 35, "RBE", 35, "VAK", 4, "VAL", 2) { }
 
             public FT_CAB_CARDRow NewFT_CAB_CARDRow()
             {
                 return (FT_CAB_CARDRow)NewRow();
             }
-
-            protected override Type GetRowType()
-            {
-                return typeof(FT_CAB_CARDRow);
-            }
-
-            protected override DataRow NewRowFromBuilder(DataRowBuilder builder)
-            {
-                return new FT_CAB_CARDRow(builder);
-            }
         }
 
-        public class FT_DLDataTable : DataTable
+        public class FT_DLDataTable : ScanDataTable<FT_DLRow>
         {
-            public FT_DLDataTable() : base("FT_DL")
-            {
-                AddColumns(this, "SCAN_STTS_CD", 1, "IIN", 6, "IIN_JUR", 2,
-                    "DCS", 40, "DCT", 80, "DAG", 35, "DAI", 20, "DAJ", 2);
-            }
+            public FT_DLDataTable() : base("FT_DL", builder => new FT_DLRow(builder),
+                "SCAN_STTS_CD", 1, "IIN", 6, "IIN_JUR", 2, "DCS", 40, "DCT", 80, "DAG", 35, "DAI", 20, "DAJ", 2) { }
 
             public FT_DLRow NewFT_DLRow()
             {
                 return (FT_DLRow)NewRow();
-            }
-
-            protected override Type GetRowType()
-            {
-                return typeof(FT_DLRow);
-            }
-
-            protected override DataRow NewRowFromBuilder(DataRowBuilder builder)
-            {
-                return new FT_DLRow(builder);
             }
         }
 
