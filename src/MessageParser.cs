@@ -125,10 +125,10 @@ namespace BCEngine
         public static string GetInstallPath()
         {
             Microsoft.Win32.RegistryKey rkLocalMachine = Microsoft.Win32.Registry.LocalMachine;
-            Microsoft.Win32.RegistryKey rkBarcode = rkLocalMachine.OpenSubKey(@"SOFTWARE\ELBEVEL\BARCODE");
             // Install path and file names are joined without a separator, so the registry value
             // must end with a backslash.
-            return rkBarcode.GetValue("InstallPath").ToString();
+            using (Microsoft.Win32.RegistryKey rkBarcode = rkLocalMachine.OpenSubKey(@"SOFTWARE\ELBEVEL\BARCODE"))
+                return rkBarcode.GetValue("InstallPath").ToString();
         }
 
        
@@ -242,8 +242,8 @@ namespace BCEngine
             transformer.Load(strXslFilePath);
             System.IO.StringWriter textOut = new System.IO.StringWriter();
             string strError;
-            // Transform failures are swallowed. The caller then gets whatever output was written
-            // before the failure, possibly empty.
+            // A transform failure is thrown as a MessageException, so the scan is reported as an
+            // error and not written as a good one.
             try
             {
                 transformer.Transform(dom, null, textOut);
@@ -251,6 +251,7 @@ namespace BCEngine
             catch (SystemException e)
             {
                 strError = e.ToString();
+                throw new MessageException("Transform:  " + e.Message, strXmlRaw, e);
             }
 
             return textOut.GetStringBuilder().ToString();
@@ -341,6 +342,8 @@ namespace BCEngine
                     case MessageTypeEnum.Dl:
                         break;
                 }
+                bcDSNewScan.Clear();
+                bcDSDL.Clear();
 
                 // Setup the errordata to display on fueltacs until they respond(bug #1739)
                 System.IO.StreamWriter objWriter;
@@ -354,9 +357,10 @@ namespace BCEngine
                 IntPtr objEvent;
                 // The Win32 CreateEvent call makes a manual-reset event that starts unsignalled;
                 // the name is what links it to the listening process. It stays signalled until
-                // something resets it.
+                // something resets it or the last handle to it is closed.
                 objEvent = Ole32.CreateEvent(IntPtr.Zero, true, false, "{4428E745-AB84-4c57-B825-DE503C06B2C5}");
                 Ole32.SetEvent(objEvent);
+                Ole32.CloseHandle(objEvent);
                 
 
                 // terminate parsing
@@ -406,6 +410,7 @@ namespace BCEngine
                     IntPtr objEvent;
                     objEvent = Ole32.CreateEvent(IntPtr.Zero, true, false, "{4428E745-AB84-4c57-B825-DE503C06B2C5}");
                     Ole32.SetEvent(objEvent);
+                    Ole32.CloseHandle(objEvent);
 
                     bcDSNewScan.Clear();
                     CommMgr.DisplayData(CommunicationManager.MessageType.Incoming, strOut);
@@ -456,6 +461,7 @@ namespace BCEngine
                     IntPtr objEvent;
                     objEvent = Ole32.CreateEvent(IntPtr.Zero, true, false, "{4428E745-AB84-4c57-B825-DE503C06B2C5}");
                     Ole32.SetEvent(objEvent);
+                    Ole32.CloseHandle(objEvent);
                     CommMgr.DisplayData(CommunicationManager.MessageType.Incoming, strOut);
 
                     StopParsing();
@@ -734,6 +740,7 @@ namespace BCEngine
                 IntPtr objEvent;
                 objEvent = Ole32.CreateEvent(IntPtr.Zero, true, false, "{4428E745-AB84-4c57-B825-DE503C06B2C5}");
                 Ole32.SetEvent(objEvent);                
+                Ole32.CloseHandle(objEvent);
 
                 // Clear must follow Update and the transform. Otherwise the row would be lost
                 // before saving, and the next scan's XML would carry this row too.
@@ -823,7 +830,7 @@ namespace BCEngine
                         }   // compared segs
                         else
                         {
-                            CurrentMsgState = MessageStateEnum.Empty;
+                            StopParsing();
                             return false;
                         }
                 } //for i < iNumSegTot
@@ -874,6 +881,7 @@ namespace BCEngine
                 IntPtr objEvent;
                 objEvent = Ole32.CreateEvent(IntPtr.Zero, true, false, "{4428E745-AB84-4c57-B825-DE503C06B2C5}");
                 Ole32.SetEvent(objEvent);                
+                Ole32.CloseHandle(objEvent);
 
                 bcDSDL.Clear();
                 if (strParsingErrors != String.Empty) CommMgr.DisplayData(CommunicationManager.MessageType.Error, "\nErrors encountered: \n" + strParsingErrors);
@@ -1043,10 +1051,12 @@ namespace BCEngine
             tmrMsgTerminate.Enabled = false;
             // AutoReset false makes it fire once. BuildMessage re-arms it for each new message.
             tmrMsgTerminate.AutoReset = false;
+            // Elapsed runs on the form's thread, where the scanner's chunks are parsed.
+            tmrMsgTerminate.SynchronizingObject = cm.FormRef;
         }
 
         /// <summary>
-        /// System.Timers.Timer raises Elapsed on a thread-pool thread, not the UI thread.
+        /// Raised on the form's thread (SynchronizingObject), so it never runs during BuildMessage.
         /// </summary>
         private void OnMsgTermHandler(Object objSrc, System.Timers.ElapsedEventArgs e)
         {

@@ -18,6 +18,9 @@ namespace BCEngine
         public static extern bool SetEvent(IntPtr hEvent);
 
         [DllImport("kernel32.dll")]
+        public static extern bool CloseHandle(IntPtr hObject);
+
+        [DllImport("kernel32.dll")]
         public static extern IntPtr GetCurrentProcess();
 
         [DllImport("kernel32.dll")]

@@ -1,6 +1,7 @@
 /*
  * Stand-in for the operating system's parts that BCEngine calls, loaded with LD_PRELOAD:
- * - Win32 kernel32: CreateEvent, SetEvent, GetCurrentProcess, SetProcessWorkingSetSize.
+ * - Win32 kernel32: CreateEvent, SetEvent, CloseHandle, GetCurrentProcess,
+ *   SetProcessWorkingSetSize.
  *   CreateEvent keeps the event's name with its handle; SetEvent prints "SetEvent <name>" to
  *   standard error, where the client application would be signalled.
  * - The scanner's serial line: a pty has no modem lines, so the modem-line ioctls that
@@ -40,6 +41,13 @@ int SetEvent(void *handle)
     if (i < 1 || i > event_count) return 0;
     fprintf(stderr, "SetEvent %s\n", event_names[i - 1]);
     return 1;
+}
+
+/* The event's name stays known for the next CreateEvent; the handle is checked only. */
+int CloseHandle(void *handle)
+{
+    long i = (long)handle;
+    return i >= 1 && i <= event_count;
 }
 
 /* Windows' pseudo-handle for the calling process. */

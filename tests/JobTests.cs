@@ -61,6 +61,10 @@ namespace BCEngine.Tests
             Start();
             string clientXml = null;
             Form.gRotTest.CECSharpCallsMfc += delegate(string xml) { clientXml = xml; };
+            // A licence whose data segment does not match its directory is dropped, not kept
+            // in front of the next scan.
+            Send(License.Replace("00DLDCS", "00ZZDCS"));
+            Pump(250);
 
             string written = Scan(License);
             Assert.StartsWith("<?xml version=\"1.0\" encoding=\"utf-16\"?>\n<FT_DL>", written.Replace("\r", ""));
@@ -100,6 +104,8 @@ namespace BCEngine.Tests
             Assert.Contains("Parse:  Segment lead-in does not match header segment list", Display);
             Assert.Contains("Error: Parse:  Segment lead-in does not match header segment list\nMessageData:\n@\n", File.ReadAllText(Install + "NCBarcode.log"));
             Assert.Equal(new object[] { "N", "R" }, Query("SELECT SCAN_STTS_CD, REG_TYP_CD FROM FT_CAB_CARD").Rows[0].ItemArray);
+            Pump(250);
+            Assert.DoesNotContain("<SCAN_STTS_CD>N", Scan(RegHeader + RegSegment + VehicleSegment));
         }
 
         [Fact]
