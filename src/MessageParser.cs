@@ -145,14 +145,14 @@ namespace BCEngine
             if (!(lstApps.ContainsKey(strAppName)))
             {
                 strStatus = "Error:  Application not defined!";
-                return strOut.ToString();
+                return strOut;
             }
 
-            List<string> lst = (List<string>)lstApps[strAppName];
+            List<string> lst = lstApps[strAppName];
             if (!(lst.Contains(strBCType)))
             {
                 strStatus = "Error:  Application " + strAppName + " does not support call " + strBCType;
-                return strOut.ToString();
+                return strOut;
             }
 
             BarcodeEncodedDataSet scannedDS = new BarcodeEncodedDataSet();
@@ -175,8 +175,7 @@ namespace BCEngine
                     }
                     else
                     {
-                        BarcodeEncodedDataSet.FT_CAB_CARDRow resultRow = (BarcodeEncodedDataSet.FT_CAB_CARDRow)scannedDS.FT_CAB_CARD.Rows[0];
-                        arrStatus.Append(resultRow["SCAN_STTS_CD"].ToString());
+                        arrStatus.Append(scannedDS.FT_CAB_CARD.Rows[0]["SCAN_STTS_CD"].ToString());
                     }
                 }
                 else if (strBCType == "DL")
@@ -190,8 +189,7 @@ namespace BCEngine
                     if (iRowsAffec == 0) arrStatus.Append("N");
                     else
                     {
-                        BarcodeEncodedDataSet.FT_DLRow resultRow = (BarcodeEncodedDataSet.FT_DLRow)scannedDS.FT_DL.Rows[0];
-                        arrStatus.Append(resultRow["SCAN_STTS_CD"].ToString());
+                        arrStatus.Append(scannedDS.FT_DL.Rows[0]["SCAN_STTS_CD"].ToString());
                     }
                 }
 
@@ -209,14 +207,12 @@ namespace BCEngine
                 }
             }
 
-            return strOut.ToString();
+            return strOut;
         }
 
         private string XmlTransform(string strXmlRaw, string strBCType)
         {
-            string strXslFilePath = string.Empty;
-            strXslFilePath = GetInstallPath();
-            strXslFilePath += DictFTXslt[strBCType];
+            string strXslFilePath = GetInstallPath() + DictFTXslt[strBCType];
 
             System.Xml.XmlDocument dom = new System.Xml.XmlDocument();
             // With no resolver, LoadXml fetches no external DTDs or entities.
@@ -241,7 +237,6 @@ namespace BCEngine
             // Load is outside the try, so a missing or invalid stylesheet throws to the caller.
             transformer.Load(strXslFilePath);
             System.IO.StringWriter textOut = new System.IO.StringWriter();
-            string strError;
             // A transform failure is thrown as a MessageException, so the scan is reported as an
             // error and not written as a good one.
             try
@@ -250,7 +245,6 @@ namespace BCEngine
             }
             catch (SystemException e)
             {
-                strError = e.ToString();
                 throw new MessageException("Transform:  " + e.Message, strXmlRaw, e);
             }
 
@@ -307,8 +301,7 @@ namespace BCEngine
             catch (MessageException exp)
             {
                 // display everything form the message parser
-                string strMsg = exp.Message;
-                CommMgr.DisplayData(CommunicationManager.MessageType.Error, strMsg);
+                CommMgr.DisplayData(CommunicationManager.MessageType.Error, exp.Message);
 
                 // write to error file
                 LogMsg.OutputMessage("BarcodeEngine:\nMessageParser\nError: " + exp.Message + "\nMessageData:\n" + exp.BCMsg);
@@ -317,7 +310,7 @@ namespace BCEngine
                 switch (CurrentMsgType)
                 {
                     case MessageTypeEnum.Reg:
-                        BarcodeEncodedDataSet.FT_CAB_CARDRow rowRegErr = (BarcodeEncodedDataSet.FT_CAB_CARDRow)bcDSNewScan.FT_CAB_CARD.NewFT_CAB_CARDRow();
+                        BarcodeEncodedDataSet.FT_CAB_CARDRow rowRegErr = bcDSNewScan.FT_CAB_CARD.NewFT_CAB_CARDRow();
                         rowRegErr["CRTN_TS"] = DateTime.Now;
                         rowRegErr["SCAN_STTS_CD"] = "N";
 
@@ -385,7 +378,7 @@ namespace BCEngine
                 char c1st = strXmitString[0];
                 if (c1st == 'I')
                 {
-                    BarcodeEncodedDataSet.FT_CAB_CARDRow rowRegErr = (BarcodeEncodedDataSet.FT_CAB_CARDRow)bcDSNewScan.FT_CAB_CARD.NewFT_CAB_CARDRow();
+                    BarcodeEncodedDataSet.FT_CAB_CARDRow rowRegErr = bcDSNewScan.FT_CAB_CARD.NewFT_CAB_CARDRow();
                     // Substring(1) drops the 'I' and keeps the 17-character VIN.
                     rowRegErr["VAD"] = strXmitString.Substring(1);
                     rowRegErr["CRTN_TS"] = DateTime.Now;
@@ -535,7 +528,6 @@ namespace BCEngine
             }
             catch (SystemException e1)
             {
-                string strMsg = e1.Message;
                 throw new MessageException("Header:  Expected segment is non-numeric", strXmitString, e1);
             }
 
@@ -579,7 +571,7 @@ namespace BCEngine
             BarcodeEncodedDataSet.FT_CAB_CARDRow rowRegValue;
             if (CurrentMsgType == MessageTypeEnum.Reg)
             {
-                rowRegValue = (BarcodeEncodedDataSet.FT_CAB_CARDRow)bcDSNewScan.FT_CAB_CARD.NewFT_CAB_CARDRow();
+                rowRegValue = bcDSNewScan.FT_CAB_CARD.NewFT_CAB_CARDRow();
                 List<string> lstRegSegs = new List<string>();
                 CurrentRegType = RegTypeEnum.Unknown;
                 // These offsets assume the assembled message starts with the marker at index 0.
@@ -622,7 +614,7 @@ namespace BCEngine
                     {
 
                         // strip off the leadin CR LF byte to get to the next lead in
-                        char cLeadIn = strCompleteMessage.Substring(iCur + 2, 1)[0];
+                        char cLeadIn = strCompleteMessage[iCur + 2];
                         // Skips the 2-letter segment type plus an optional LF before the first
                         // field.
                         if (cLeadIn == '\n') iCur += 3;
@@ -641,10 +633,9 @@ namespace BCEngine
                                 iCur += 1;
                                 break;
                             }
-                            cLastTerminator = strCompleteMessage.Substring(iNextSeg, 1)[0];
+                            cLastTerminator = strCompleteMessage[iNextSeg];
                             string strColName = strCompleteMessage.Substring(iCur, 3);
 
-                            int iSegStart = iCur + 3;
                             string strContent;
                             if (iCur + 3 > iNextSeg - 1) strContent = "";
                             else
@@ -755,14 +746,13 @@ namespace BCEngine
                     // still counts as complete.
                     this.BCSvrEvent("Hello from actual running exe after scanning reg bc");
                 }
-                catch (SystemException exc)
+                catch (SystemException)
                 {
-                    string s = exc.ToString();
                 }
             }
             else
             {
-                BarcodeEncodedDataSet.FT_DLRow rowDLValue = (BarcodeEncodedDataSet.FT_DLRow)bcDSDL.FT_DL.NewFT_DLRow();
+                BarcodeEncodedDataSet.FT_DLRow rowDLValue = bcDSDL.FT_DL.NewFT_DLRow();
                 List<string> lstDLSegs = new List<string>();
 
                 iCur = strDlHeaderMarker.Length;
@@ -799,7 +789,7 @@ namespace BCEngine
                             while (iCur <= strCompleteMessage.Length && iNextSeg <= strCompleteMessage.Length && cLastTerminator == '\n')
                             {
                                 iNextSeg = strCompleteMessage.IndexOfAny(arrDataSegTerm, iCur);
-                                cLastTerminator = strCompleteMessage.Substring(iNextSeg, 1)[0];
+                                cLastTerminator = strCompleteMessage[iNextSeg];
                             
                                 // A CR at iCur that is also the last character marks the end of
                                 // the DL message.
@@ -809,7 +799,6 @@ namespace BCEngine
                                 }
                                 string strColName = strCompleteMessage.Substring(iCur, 3);
 
-                                int iSegStart = iCur + 3;
                                 string strContent;
                                 if (iCur + 3 > iNextSeg - 1) strContent = "";
                                 else strContent = strCompleteMessage.Substring(iCur + 3, iNextSeg - iCur - 3);
@@ -842,11 +831,6 @@ namespace BCEngine
                 catch (KeyNotFoundException)
                 {
                     rowDLValue["IIN_JUR"] = "??";
-                }
-                catch (SystemException exp)
-                {
-                    string strError = exp.Message;
-                    throw;
                 }
 
                 bcDSDL.FT_DL.Rows.Add(rowDLValue);
@@ -887,7 +871,6 @@ namespace BCEngine
                 if (strParsingErrors != String.Empty) CommMgr.DisplayData(CommunicationManager.MessageType.Error, "\nErrors encountered: \n" + strParsingErrors);
                 StopParsing();
             }
-            long lDiff = DateTime.Now.Ticks - lTicksStart;
             // Resetting to 0 lets the next scan start without the 200 ms throttle.
             lTicksStart = 0;
 
@@ -1081,7 +1064,6 @@ namespace BCEngine
             iNumSegTot = 0;
             taCabCard = new BarcodeEncodedDataSetTableAdapters.FT_CAB_CARDTableAdapter();
             taDL = new BarcodeEncodedDataSetTableAdapters.FT_DLTableAdapter();
-            string conn1 = taCabCard.Connection.ConnectionString;
             bcDSNewScan = new BarcodeEncodedDataSet();
             bcDSDL = new BarcodeEncodedDataSet();
             lstApps = new Dictionary<string, List<string>>();
@@ -1107,9 +1089,8 @@ namespace BCEngine
                     m_dwRegister = 0;
                 }
             }
-            catch (SystemException e)
+            catch (SystemException)
             {
-                string strError = e.ToString();
             }
         }
         ~MessageParser()
