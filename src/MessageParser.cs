@@ -84,7 +84,6 @@ namespace BCEngine
         private MessageStateEnum _state;
         private MessageTypeEnum _type;
         private RegTypeEnum _RegType;
-        private int iStart;
         private int iCur;
         /// <summary>
         /// Counts CRs seen so far, header included, and is compared with iNumSegTot + 1.
@@ -1005,7 +1004,6 @@ namespace BCEngine
             string strInstallPath = string.Empty;
             strInstallPath = GetInstallPath();
             CurrentMsgState = MessageStateEnum.Empty;
-            iStart = 0;
             iCur = 0;
             iNumSegTerm = 0;
             iNumSegTot = 0;
@@ -1058,7 +1056,6 @@ namespace BCEngine
         public MessageParser()
         {
             CurrentMsgState = MessageStateEnum.Empty;
-            iStart = 0;
             iCur = 0;
             iNumSegTerm = 0;
             iNumSegTot = 0;
