@@ -377,18 +377,18 @@ namespace BCEngine
                 char c1st = strXmitString[0];
                 if (c1st == 'I')
                 {
-                    BarcodeEncodedDataSet.FT_CAB_CARDRow rowRegErr = bcDSNewScan.FT_CAB_CARD.NewFT_CAB_CARDRow();
+                    BarcodeEncodedDataSet.FT_CAB_CARDRow rowVIN = bcDSNewScan.FT_CAB_CARD.NewFT_CAB_CARDRow();
                     // Substring(1) drops the 'I' and keeps the 17-character VIN.
-                    rowRegErr["VAD"] = strXmitString.Substring(1);
-                    rowRegErr["CRTN_TS"] = DateTime.Now;
-                    rowRegErr["SCAN_STTS_CD"] = "Y";
-                    bcDSNewScan.FT_CAB_CARD.Rows.Add(rowRegErr);
+                    rowVIN["VAD"] = strXmitString.Substring(1);
+                    rowVIN["CRTN_TS"] = DateTime.Now;
+                    rowVIN["SCAN_STTS_CD"] = "Y";
+                    bcDSNewScan.FT_CAB_CARD.Rows.Add(rowVIN);
                     strRegLastScanXml = bcDSNewScan.GetXml();
                     taCabCard.Update(bcDSNewScan);
 
                     string strOut = string.Empty;
                     strOut += "NC Registration Scan:\n";
-                    strOut += "VIN:  " + rowRegErr["VAD"] + "\n";
+                    strOut += "VIN:  " + rowVIN["VAD"] + "\n";
                     string strXmlData = XmlTransform(bcDSNewScan.GetXml(), "CABCARD");
 
 
