@@ -1103,16 +1103,14 @@ namespace BCEngine
         private int m_dwRegister;
         private bool m_bMFCConnected;
 
-        public void ValidateRegHeader(string strXmitString, int iCur)
+        public void ValidateRegHeader(string strXmitString, int iPos)
         {
-            // The iCur parameter hides the field, so these += steps do not move the parser's own
-            // position. The layout is a 6-digit IIN, a 2-digit version and a 2-digit segment
-            // count.
-            string vFrom = strXmitString.Substring(iCur, 6);
-            if (!Int32.TryParse(vFrom, out int outJurisdiction)) throw new MessageException("Invalid jurisdiction code!", strXmitString);
-            string vAAMVA = strXmitString.Substring((iCur += 6), 2);
+            // The layout is a 6-digit IIN, a 2-digit version and a 2-digit segment count.
+            string vJurisdiction = strXmitString.Substring(iPos, 6);
+            if (!Int32.TryParse(vJurisdiction, out int outJurisdiction)) throw new MessageException("Invalid jurisdiction code!", strXmitString);
+            string vAAMVA = strXmitString.Substring((iPos += 6), 2);
             if (!Int32.TryParse(vAAMVA, out int outVersion)) throw new MessageException("Invalid AAMVA Version!", strXmitString);
-            string vSeg = strXmitString.Substring((iCur += 2), 2);
+            string vSeg = strXmitString.Substring((iPos += 2), 2);
             if (!Int32.TryParse(vSeg, out int outNumSegs)) throw new MessageException("Invalid total segments!", strXmitString);
         }
 
