@@ -137,7 +137,7 @@ namespace BCEngine
         {
             string strOut = string.Empty;
             string strInstallPath = string.Empty;
-            StringBuilder arrStatus = new StringBuilder();
+            StringBuilder sbStatus = new StringBuilder();
             StringBuilder conn1 = new StringBuilder();
             // The application name and the call type must both be listed in lstApps, e.g. "FT"
             // with "CABCARD" or "DL". Otherwise an empty string is returned and strStatus is set.
@@ -170,11 +170,11 @@ namespace BCEngine
                     int iRowsAffec = scannedDS.FT_CAB_CARD.Rows.Count;
                     if (iRowsAffec == 0)
                     {
-                        arrStatus.Append("N");
+                        sbStatus.Append("N");
                     }
                     else
                     {
-                        arrStatus.Append(scannedDS.FT_CAB_CARD.Rows[0]["SCAN_STTS_CD"].ToString());
+                        sbStatus.Append(scannedDS.FT_CAB_CARD.Rows[0]["SCAN_STTS_CD"].ToString());
                     }
                 }
                 else if (strBCType == "DL")
@@ -185,16 +185,16 @@ namespace BCEngine
                     taFTDL.Connection.ConnectionString = conn1.ToString() + ";Jet OLEDB:Database Password=DB_PASSWORD";
                     taFTDL.FillByLastRecord(scannedDS.FT_DL);
                     int iRowsAffec = scannedDS.FT_DL.Rows.Count;
-                    if (iRowsAffec == 0) arrStatus.Append("N");
+                    if (iRowsAffec == 0) sbStatus.Append("N");
                     else
                     {
-                        arrStatus.Append(scannedDS.FT_DL.Rows[0]["SCAN_STTS_CD"].ToString());
+                        sbStatus.Append(scannedDS.FT_DL.Rows[0]["SCAN_STTS_CD"].ToString());
                     }
                 }
 
                 // XML is returned only when the last stored row has status "Y". The raw dataset
                 // XML is cached per call type before the transform.
-                if (arrStatus.ToString() == "Y")
+                if (sbStatus.ToString() == "Y")
                 {
                     DictLastScanned[strBCType] = scannedDS.GetXml();
                     strOut = XmlTransform(DictLastScanned[strBCType], strBCType);
@@ -649,13 +649,13 @@ namespace BCEngine
                             if (bcDSNewScan.FT_CAB_CARD.Columns.Contains(strColName))
                             {
                                 DataColumn clNewScan = bcDSNewScan.FT_CAB_CARD.Columns[strColName];
-                                int isLen = clNewScan.MaxLength;
+                                int iMaxLen = clNewScan.MaxLength;
                                 // Content longer than the column's MaxLength is cut to fit, and
                                 // the cut is recorded in strParsingErrors.
-                                if (strContent.Length > isLen)
+                                if (strContent.Length > iMaxLen)
                                 {
-                                    strParsingErrors += "Column: " + strColName + " exceeds limit of " + isLen.ToString() + " actual is " + strContent.Length.ToString() + "\n";
-                                    strContent = strContent.Substring(0, isLen);
+                                    strParsingErrors += "Column: " + strColName + " exceeds limit of " + iMaxLen.ToString() + " actual is " + strContent.Length.ToString() + "\n";
+                                    strContent = strContent.Substring(0, iMaxLen);
                                 }
                                 rowRegValue[strColName] = strContent;
                             }
@@ -805,11 +805,11 @@ namespace BCEngine
                                 if (bcDSDL.FT_DL.Columns.Contains(strColName))
                                 {
                                     DataColumn clNewScan = bcDSDL.FT_DL.Columns[strColName];
-                                    int isLen = clNewScan.MaxLength;
-                                    if (strContent.Length > isLen)
+                                    int iMaxLen = clNewScan.MaxLength;
+                                    if (strContent.Length > iMaxLen)
                                     {
-                                        strParsingErrors += "Column: " + strColName + " exceeds limit of " + isLen.ToString() + " actual is " + strContent.Length.ToString() + "\n";
-                                        strContent = strContent.Substring(0, isLen);
+                                        strParsingErrors += "Column: " + strColName + " exceeds limit of " + iMaxLen.ToString() + " actual is " + strContent.Length.ToString() + "\n";
+                                        strContent = strContent.Substring(0, iMaxLen);
                                     }
                                     rowDLValue[strColName] = strContent;
                                 }
