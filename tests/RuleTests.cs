@@ -27,7 +27,7 @@ namespace BCEngine.Tests
         public void LicenseWithUnknownIINIsStoredWithQuestionMarks()
         {
             Start();
-            Scan(JobTests.License.Replace("636002", "999999"));
+            Scan(ProgramTests.License.Replace("636002", "999999"));
             Assert.Equal("??", Query("SELECT IIN_JUR FROM FT_DL").Rows[0][0]);
         }
 
@@ -38,8 +38,8 @@ namespace BCEngine.Tests
             int year = DateTime.Now.Year;
             foreach (int shown in new[] { year + 1, year - 98 })
             {
-                string segment = JobTests.VehicleSegment.Replace("VAL03", "VAL" + (shown % 100).ToString("00"));
-                Assert.Contains("<VAL>" + shown + "</VAL>", Scan(JobTests.RegHeader + JobTests.RegSegment + segment));
+                string segment = ProgramTests.VehicleSegment.Replace("VAL03", "VAL" + (shown % 100).ToString("00"));
+                Assert.Contains("<VAL>" + shown + "</VAL>", Scan(ProgramTests.RegHeader + ProgramTests.RegSegment + segment));
             }
         }
 

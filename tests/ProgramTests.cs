@@ -7,9 +7,10 @@ using Xunit;
 namespace BCEngine.Tests
 {
     /// <summary>
-    /// One test a job, each through the started program and its scanner.
+    /// What the program does with each kind of scan and call, through the started program and its
+    /// scanner.
     /// </summary>
-    public class JobTests : ScanTest
+    public class ProgramTests : ScanTest
     {
         internal const string RegHeader = "@\n\u001C\rAAMVA6360040102RG00000000VH00000000";
         internal const string RegSegment = "RG\nRBDSMITH\nRBEJOHN\r";
